@@ -1,0 +1,26 @@
+using System;
+
+using System.Runtime.Serialization;
+using System.Security.Permissions;
+
+namespace CrtImplementationDetails
+{
+	/// <summary>
+	/// General exception thrown by the runtime support code.
+	/// </summary>
+	[Serializable]
+	internal class Exception : System.Exception
+	{
+		protected Exception(SerializationInfo info, StreamingContext context) : base(info, context)
+		{
+		}
+		
+		public Exception(string message, System.Exception innerException) : base(message, innerException)
+		{
+		}
+		
+		public Exception(string message) : base(message)
+		{
+		}
+	}
+}

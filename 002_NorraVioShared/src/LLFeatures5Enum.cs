@@ -1,0 +1,17 @@
+using System;
+
+namespace NorraVio.Shared
+{
+    /// <summary>
+    /// Feature flags to be tested when taking action based on knowledge of the functional
+    /// support of the LL protocol.
+    /// </summary>
+    [Flags]
+    public enum LLFeatures5Enum
+    {
+        /// <summary>
+        /// All present
+        /// </summary>
+        VS_FEAT5_NONE = 0x0000,
+    }
+}
