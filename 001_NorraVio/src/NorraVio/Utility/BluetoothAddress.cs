@@ -50,10 +50,11 @@ namespace NorraVio.Utility
             //validate the address
             if (ValidateAddress(_Address) != null)
             {
-                // Only the string is stored on this path; the byte array stays null because the
-                // Address setter is bypassed.
                 throw new ArgumentException("Array entered is not a valid Bluetooth Address.");
             }
+
+            // The setter is bypassed on this path, so the bytes are rebuilt from the string here.
+            _AddressBytes = ToBytes();
         }
 
         /// <summary>
