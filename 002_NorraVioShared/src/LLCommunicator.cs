@@ -880,9 +880,7 @@ namespace NorraVio.Shared {
         }
 
         /// <summary>
-        /// Releases the semaphore for the given slot. Stop (slot 0) goes through the cast to
-        /// Semaphore, which gives null for a ManualResetEvent, and the exception that follows is
-        /// swallowed.
+        /// Sets the Stop event (slot 0), or releases the semaphore for any other slot.
         /// </summary>
         private void Signal(uint signal) {
             try {
@@ -892,7 +890,11 @@ namespace NorraVio.Shared {
                     if (handles != null && signal < SignalCount) {
                         WaitHandle handle = handles[(int)signal];
                         if (handle != null) {
-                            (handle as Semaphore).Release();
+                            if (signal == SignalStop) {
+                                (handle as ManualResetEvent).Set();
+                            } else {
+                                (handle as Semaphore).Release();
+                            }
                         }
                     }
                 } finally {
