@@ -726,6 +726,11 @@ namespace NorraVio.Shared {
                         }
                         break;
                     case (int)SignalConnect:
+                        // isConnecting is set before the connect call, and even if that call
+                        // fails, so the Connect or Disconnect radio event that clears it cannot
+                        // come first.
+                        isConnecting = true;
+                        isDisconnecting = false;
                         try {
                             IDeviceIdentifier target = ConnectedTo;
                             radioLock.EnterWriteLock();
@@ -744,14 +749,13 @@ namespace NorraVio.Shared {
                             }
                         } catch (Exception) {
                         } finally {
-                            // isConnecting is set even if the connect call failed. It is cleared
-                            // by the next Connect or Disconnect radio event.
-                            isConnecting = true;
-                            isDisconnecting = false;
                             raise_OnLLCommunicatorEvent(this, new LLCommunicatorEventArgs(LLCommunicatorEventArgs.Status.Connecting));
                         }
                         break;
                     case (int)SignalDisconnect:
+                        // Set before the disconnect call, for the same reason as isConnecting.
+                        isDisconnecting = true;
+                        isConnecting = false;
                         try {
                             // Periodic scanning resumes after a disconnect that was asked for.
                             scanTimer.Change(1000, 15000);
@@ -766,8 +770,6 @@ namespace NorraVio.Shared {
                             }
                         } catch (Exception) {
                         } finally {
-                            isDisconnecting = true;
-                            isConnecting = false;
                             raise_OnLLCommunicatorEvent(this, new LLCommunicatorEventArgs(LLCommunicatorEventArgs.Status.Disconnecting));
                         }
                         break;

@@ -11,7 +11,7 @@ namespace NorraVio.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
-        private static VSCmdReq Command()
+        internal static VSCmdReq Command()
         {
             var command = new VSCmdReq { myCommand = 1, myVolume_perc = 50 };
             command.myConfig.myProsthetistConfig = new VSProsthetistConfig { mySystemMax = 200, mySystemMin = 0, myUserMax = 200, myUserMin = 10 };
@@ -19,7 +19,7 @@ namespace NorraVio.Tests
             return command;
         }
 
-        private static unsafe byte[] Send<P>(Protocol protocol, P payload) where P : struct
+        internal static unsafe byte[] Send<P>(Protocol protocol, P payload) where P : struct
         {
             byte[] sent = null;
             Protocol.SendPacketHandler capture = (data, len) =>
