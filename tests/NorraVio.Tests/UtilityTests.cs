@@ -84,6 +84,7 @@ namespace NorraVio.Tests
             var discovery = new DeviceDiscovery(new BluetoothAddress("001A7DDA7113"), " 1234 ", LLDeviceTypeEnum.LLDT_G2_LLVS);
 
             Assert.Equal("000001234", discovery.SerialNumber);
+            Assert.True(discovery.CreatedWithNorraVioData);
             discovery.SerialNumber = "   ";
             Assert.Equal(string.Empty, discovery.SerialNumber);
             discovery.SerialNumber = null;

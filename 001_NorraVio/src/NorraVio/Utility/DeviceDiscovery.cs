@@ -18,6 +18,7 @@ namespace NorraVio.Utility
             SerialNumber = serial;
             DeviceType = deviceType;
             TimeStamp = DateTime.Now;
+            CreatedWithNorraVioData = true;
         }
 
         /// <summary>

@@ -36,7 +36,8 @@ namespace NorraVio.Utility
             if ( imageSource == null )
                 return null;
 
-            return new System.Drawing.Icon ( Application.GetResourceStream ( new Uri ( imageSource.ToString() ) ).Stream );
+            using ( Stream stream = Application.GetResourceStream ( new Uri ( imageSource.ToString() ) ).Stream )
+                return new System.Drawing.Icon ( stream );
         }
 
         /// <summary>
