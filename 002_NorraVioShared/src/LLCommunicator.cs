@@ -564,8 +564,10 @@ namespace NorraVio.Shared {
                             dataLock.EnterWriteLock();
                             try {
                                 // Creates only one reconnect timer, which fires every 1.5 s until
-                                // OnReconnectTimer disposes it.
+                                // OnReconnectTimer disposes it. The auto-scan setting is saved only
+                                // here, so a further disconnect during reconnection keeps it.
                                 if (reconnectTimer == null) {
+                                    autoScanBeforeReconnect = isAutoScanEnabled;
                                     reconnectTimer = new Timer(new TimerCallback(OnReconnectTimer), null, 1500, 1500);
                                 }
                             } finally {
@@ -576,7 +578,6 @@ namespace NorraVio.Shared {
                             // Scanning is suspended during reconnection, because a scan would
                             // interfere with the reconnect attempts. OnReconnectTimer restores the
                             // saved setting.
-                            autoScanBeforeReconnect = isAutoScanEnabled;
                             isAutoScanEnabled = false;
                         }
                         break;
@@ -794,8 +795,8 @@ namespace NorraVio.Shared {
 
         /// <summary>
         /// Runs on a timer thread every 1.5 s. Each tick counts one attempt. Once attempts exceed
-        /// the maximum, or the radio is connected again, it restores auto-scan, resets the count
-        /// and disposes the timer.
+        /// the maximum, or the radio is connected again or closed, it restores auto-scan, resets
+        /// the count and disposes the timer.
         /// </summary>
         private void OnReconnectTimer(object state) {
             int attempts = keepAliveAttempts;
@@ -808,8 +809,8 @@ namespace NorraVio.Shared {
                 bool isRadioConnected;
                 radioLock.EnterReadLock();
                 try {
-                    // A null radio throws here, and the outer catch ends this tick.
-                    isRadioConnected = radio.IsConnected;
+                    // A closed communicator has no radio, so reconnection ends as below.
+                    isRadioConnected = radio == null || radio.IsConnected;
                 } finally {
                     radioLock.ExitReadLock();
                 }

@@ -73,13 +73,13 @@ namespace NorraVio.Shared
 
         /// <summary>
         /// Shares the callback dictionaries with the source, so registrations made through either
-        /// object reach both. The locks are new, though, so the two objects do not exclude each
-        /// other while touching the shared lists.
+        /// object reach both, and shares their locks, so the two objects exclude each other while
+        /// touching the shared lists.
         /// </summary>
         public Protocol(Protocol from)
         {
-            this.receiveEventLock = new ReaderWriterLockSlim();
-            this.sentEventLock = new ReaderWriterLockSlim();
+            this.receiveEventLock = from.receiveEventLock;
+            this.sentEventLock = from.sentEventLock;
 
             this.ReceivePacketCallbacks = from.ReceivePacketCallbacks;
             this.SentPacketCallbacks = from.SentPacketCallbacks;

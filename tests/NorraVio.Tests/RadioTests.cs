@@ -283,6 +283,8 @@ namespace NorraVio.Tests
             communicator.IsConnectionKeepAlive = true;
             HConn handle = Handle();
 
+            // The second disconnect comes during reconnection; auto-scan is still restored after.
+            BlueRadioProc.DisconnectCallback(&handle, (ushort)DisconnectReason.BR_DCEVT_REMOTE);
             BlueRadioProc.DisconnectCallback(&handle, (ushort)DisconnectReason.BR_DCEVT_REMOTE);
             LLCommunicatorEventArgs attempt = Next(LLCommunicatorEventArgs.Status.ReconnectAttempt);
             Assert.Equal(1, attempt.Attempt);
@@ -292,6 +294,7 @@ namespace NorraVio.Tests
             Assert.Null(Next(LLCommunicatorEventArgs.Status.Disconnected, null, TimeSpan.FromMilliseconds(300)));
 
             Thread.Sleep(2000);
+            Assert.True(communicator.IsAutoScanEnabled);
             communicator.ConnectionKeepAliveMaxAttempts = 0;
             BlueRadioProc.DisconnectCallback(&handle, (ushort)DisconnectReason.BR_DCEVT_REMOTE);
             Assert.NotNull(Next(LLCommunicatorEventArgs.Status.Disconnected));
