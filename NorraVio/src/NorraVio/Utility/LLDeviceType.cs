@@ -36,8 +36,7 @@ namespace NorraVio.Utility
         {
             // Passes the raw pointer on unchanged; only a return value of exactly 1 counts as
             // verified.
-            var result = Module1.cz ( data.ToPointer ( ) ) == 1;
-            return result;
+            return LLDeviceTypeRecordCheck.Verify ( data.ToPointer ( ) ) == 1;
         }
     }
 }

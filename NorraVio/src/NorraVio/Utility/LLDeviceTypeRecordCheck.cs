@@ -15,14 +15,14 @@ namespace NorraVio.Utility
     }
 
     /// <summary>
-    /// The module's own global functions.
+    /// Checks a device-type record that LLDeviceType.Verify is given.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class LLDeviceTypeRecordCheck
     {
         /// <summary>
         /// Returns 1 for a version 1 record of a known device type, else 0.
         /// </summary>
-        internal static int cz(void* data)
+        internal static int Verify(void* data)
         {
             if (data == null)
                 return 0;
