@@ -45,8 +45,7 @@ namespace NorraVio.Shared
                 {
                     for (i = 0; i < 6; i++)
                     {
-                        Byte b = Convert.ToByte(this.Handle->Address[i]);
-                        address = String.Concat(address, b.ToString("X2"));
+                        address = String.Concat(address, this.Handle->Address[i].ToString("X2"));
                     }
 
                     return new BluetoothAddress(address);

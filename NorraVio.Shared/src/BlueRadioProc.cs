@@ -377,13 +377,13 @@ namespace NorraVio.Shared
         #region BRPEventArgs
 
         protected void raise_OnBRPEvent(
-            Object value0,
-            BRPEventArgs value1)
+            Object sender,
+            BRPEventArgs e)
         {
             EventHandler<BRPEventArgs> handler = this.OnBRPEvent;
             if (handler != null)
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -416,10 +416,10 @@ namespace NorraVio.Shared
         {
             if (BlueRadioProc.proc != null)
             {
-                IDisposable disposeable = BlueRadioProc.proc as IDisposable;
-                if (disposeable != null)
+                IDisposable disposable = BlueRadioProc.proc;
+                if (disposable != null)
                 {
-                    disposeable.Dispose();
+                    disposable.Dispose();
                 }
 
                 BlueRadioProc.proc = null;
@@ -444,7 +444,7 @@ namespace NorraVio.Shared
             get
             {
                 // The driver reports ready as the byte 0x01; any other value counts as not ready.
-                return BlueRadioProc_IsReady() == 0x01 ? true : false;
+                return BlueRadioProc_IsReady() == 0x01;
             }
         }
 
@@ -484,7 +484,7 @@ namespace NorraVio.Shared
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return BlueRadioProc_ScanIsRunning() == 0x01 ? true : false;
+                return BlueRadioProc_ScanIsRunning() == 0x01;
             }
         }
 
@@ -605,9 +605,7 @@ namespace NorraVio.Shared
         internal static unsafe void DevicePairRequestCallback(HConn* handle, ushort flags, byte* address)
         {
             byte i;
-            String theAddress = null;
-            theAddress = String.Empty;
-            byte b = 0;
+            String theAddress = String.Empty;
 
             try
             {
@@ -618,18 +616,17 @@ namespace NorraVio.Shared
                     // BlueRadioConnectionHandle.Address.
                     for (i = 0; i < 6; ++i)
                     {
-                        b = Convert.ToByte(address[i]);
-                        theAddress = String.Concat(theAddress, b.ToString("X2"));
+                        theAddress = String.Concat(theAddress, address[i].ToString("X2"));
                     }
 
                     BlueRadioProc local = BlueRadioProc.proc;
-                    // Only bit 0x0008 of flags is passed on as the pairing request type; all other
-                    // bits are dropped.
+                    // Only the pairing-type bit of flags is passed on as the pairing request type;
+                    // all other bits are dropped.
                     local.raise_OnBRPEvent(
                         local,
                         new BRPEventArgs(
                             new BlueRadioConnectionHandle(handle),
-                            (ConnHandleFlags)(flags & 0x0008),
+                            (ConnHandleFlags)flags & ConnHandleFlags.BR_CH_FLG_PAIR_TYPE_MSK,
                             new BluetoothAddress(theAddress)));
                 }
             }
@@ -645,12 +642,12 @@ namespace NorraVio.Shared
                 if (BlueRadioProc.proc != null)
                 {
                     BlueRadioProc local = BlueRadioProc.proc;
-                    // Masks flags to bits 0x0006 and reports them as a Paired event.
+                    // Masks flags to the pairing-status bits and reports them as a Paired event.
                     local.raise_OnBRPEvent(
                         local,
                         new BRPEventArgs(
                             new BlueRadioConnectionHandle(handle),
-                            (ConnHandleFlags)(flags & 0x0006)));
+                            (ConnHandleFlags)flags & ConnHandleFlags.BR_CH_FLG_PAIR_STS_MSK));
                 }
             }
             catch (NotImplementedException)
@@ -696,19 +693,18 @@ namespace NorraVio.Shared
             }
         }
 
-        internal static unsafe void PasskeyDisplayCallback(HConn* handle, sbyte* theAddress)
+        internal static unsafe void PasskeyDisplayCallback(HConn* handle, sbyte* passkey)
         {
             try
             {
                 if (BlueRadioProc.proc != null)
                 {
-                    IntPtr address = new IntPtr(theAddress);
                     BlueRadioProc local = BlueRadioProc.proc;
                     local.raise_OnBRPEvent(
                         local,
                         new BRPEventArgs(
                             new BlueRadioConnectionHandle(handle),
-                            Marshal.PtrToStringAnsi(address)));
+                            Marshal.PtrToStringAnsi(new IntPtr(passkey))));
                 }
             }
             catch (NotImplementedException)
@@ -810,8 +806,7 @@ namespace NorraVio.Shared
                         // Copies *len bytes after ReceivePacket has run, so the DataReceived event
                         // reports the length as the protocol left it. Zero gives an empty array.
                         raw = new Byte[*len];
-                        IntPtr __ref_buffer = new IntPtr(buffer);
-                        Marshal.Copy(__ref_buffer, raw, 0x00, raw.Length);
+                        Marshal.Copy(new IntPtr(buffer), raw, 0x00, raw.Length);
 
                         BlueRadioProc local = BlueRadioProc.proc;
                         local.raise_OnBRPEvent(

@@ -117,12 +117,12 @@ namespace NorraVio.Shared
         /// Copies the event to a local so that an unsubscribe between the null check and the call
         /// cannot make it null.
         /// </summary>
-        protected virtual unsafe void raise_OnSend(byte* value0, uint value1)
+        protected virtual unsafe void raise_OnSend(byte* toSend, uint len)
         {
             SendPacketHandler handler = this.OnSend;
             if (handler != null)
             {
-                handler(value0, value1);
+                handler(toSend, len);
             }
         }
 
@@ -275,7 +275,7 @@ namespace NorraVio.Shared
         /// unregister calls for sent events block until the loop ends. NotImplementedException from
         /// one callback is swallowed so the remaining callbacks still run.
         /// </summary>
-        internal void raiseSentPacketEvent<T>(T value0) where T : struct
+        internal void raiseSentPacketEvent<T>(T payload) where T : struct
         {
             this.sentEventLock.EnterReadLock();
             try
@@ -290,7 +290,7 @@ namespace NorraVio.Shared
                             EventUtil.FireAndForget(
                                 callbacks[i],
                                 new Object[] {
-                                        value0
+                                        payload
                                 });
                         }
                         catch (NotImplementedException)
@@ -309,7 +309,7 @@ namespace NorraVio.Shared
         /// Same dispatch as raiseSentPacketEvent, applied to the receive callbacks under
         /// receiveEventLock.
         /// </summary>
-        internal void raiseReceivePacketEvent<T>(T value0) where T : struct
+        internal void raiseReceivePacketEvent<T>(T payload) where T : struct
         {
             this.receiveEventLock.EnterReadLock();
             try
@@ -324,7 +324,7 @@ namespace NorraVio.Shared
                             EventUtil.FireAndForget(
                                 callbacks[i],
                                 new Object[] {
-                                        value0
+                                        payload
                                 });
                         }
                         catch (NotImplementedException)
