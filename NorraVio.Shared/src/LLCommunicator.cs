@@ -8,7 +8,7 @@ using NorraVio.Utility;
 namespace NorraVio.Shared {
     public partial class LLCommunicator : IDisposable {
         /// <summary>
-        /// ScanInterval matches the 15000 ms period used for the worker's scan timer.
+        /// The period of the worker's scan timer.
         /// </summary>
         public static readonly TimeSpan ScanInterval = TimeSpan.FromSeconds(15d);
         public static readonly TimeSpan ScanTimeout = TimeSpan.FromMilliseconds(10240d);
@@ -258,8 +258,7 @@ namespace NorraVio.Shared {
         }
 
         /// <summary>
-        /// Returns a cloned string, and an empty string when there is no radio or the version is
-        /// blank.
+        /// Returns an empty string when there is no radio or the version is blank.
         /// </summary>
         public string FirmwareVersion {
             get {
@@ -269,7 +268,7 @@ namespace NorraVio.Shared {
                     try {
                         BlueRadioProc current = radio;
                         if (current != null && !string.IsNullOrWhiteSpace(current.FirmwareVersion)) {
-                            result = (string)radio.FirmwareVersion.Clone();
+                            result = radio.FirmwareVersion;
                         }
                     } finally {
                         radioLock.ExitReadLock();
@@ -623,8 +622,8 @@ namespace NorraVio.Shared {
             bool running = true;
             int signaled = 0;
             try {
-                // First scan after 1 s, then every 15 s.
-                scanTimer = new Timer(new TimerCallback(OnScanTimer), null, 1000, 15000);
+                // First scan after 1 s, then every ScanInterval.
+                scanTimer = new Timer(new TimerCallback(OnScanTimer), null, TimeSpan.FromSeconds(1d), ScanInterval);
                 do {
                     try {
                         // A null signals array means the communicator was never set up, so the
@@ -641,8 +640,8 @@ namespace NorraVio.Shared {
                             WaitHandle[] handles = signals;
                             // Stop is a manual-reset event and stays set until it is reset here,
                             // so without this reset WaitAny would return Stop immediately again.
-                            if (handles != null && handles[0] != null) {
-                                ((ManualResetEvent)handles[0]).Reset();
+                            if (handles != null && handles[SignalStop] != null) {
+                                ((ManualResetEvent)handles[SignalStop]).Reset();
                             }
                         } finally {
                             signalLock.ExitReadLock();
@@ -759,7 +758,7 @@ namespace NorraVio.Shared {
                         isConnecting = false;
                         try {
                             // Periodic scanning resumes after a disconnect that was asked for.
-                            scanTimer.Change(1000, 15000);
+                            scanTimer.Change(TimeSpan.FromSeconds(1d), ScanInterval);
                             radioLock.EnterWriteLock();
                             try {
                                 BlueRadioProc current = radio;
