@@ -170,16 +170,14 @@ namespace NorraVio.Utility
             if (obj == null)
                 return false;
 
-            BluetoothAddress vPeer = obj as BluetoothAddress;
+            BluetoothAddress other = obj as BluetoothAddress;
 
-            if (vPeer == null)
+            if (other == null)
                 return false;
-
-            string cmp = vPeer._Address;
 
             // Ordinal string comparison, so the same address in lower and upper case counts as
             // different; GetHashCode follows the same string to stay consistent.
-            return this._Address == cmp;
+            return this._Address == other._Address;
         }
 
         /// <summary>
@@ -328,17 +326,17 @@ namespace NorraVio.Utility
             {
                 // Length is halved with integer division, so an odd trailing character is ignored;
                 // twelve characters give six bytes.
-                byte[] barr = new byte[_Address.Length / 2];
+                byte[] bytes = new byte[_Address.Length / 2];
 
-                for (int i = 0; i < barr.Length; i++)
+                for (int i = 0; i < bytes.Length; i++)
                 {
-                    barr[i] =
+                    bytes[i] =
                         System.Byte.Parse(_Address.Substring(counter, 2),
                                    System.Globalization.NumberStyles.HexNumber);
                     counter += 2;
                 }
 
-                return barr;
+                return bytes;
             }
             catch (FormatException)
             {

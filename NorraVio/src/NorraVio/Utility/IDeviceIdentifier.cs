@@ -138,8 +138,7 @@ namespace NorraVio.Utility
         {
             // Adds the field hashes, so equal identifiers always hash alike but different field
             // sets may collide.
-            int v1 = this.SerialNumber.GetHashCode() + this.Address.GetHashCode();
-            return ((int)DeviceType + v1);
+            return (int)DeviceType + this.SerialNumber.GetHashCode() + this.Address.GetHashCode();
         }
 
     #region == and != Overloads
