@@ -23,7 +23,7 @@ namespace NorraVio.Shared {
         /// 1363635, and 1363635 &gt;&gt; 12 = 332, so the result is 33.2.
         /// </summary>
         public static double ToInchHg(ushort val) {
-            return (((((((UInt32)val) * 333)) >> 12)) / (10d));
+            return (((UInt32)val * 333) >> 12) / 10d;
         }
         /// <summary>
         /// Uses signed integer arithmetic, so readings below 2692 give negative temperatures, and
@@ -31,7 +31,7 @@ namespace NorraVio.Shared {
         /// so 144.6; 2692 gives 0.0.
         /// </summary>
         public static double ToCelsius(ushort val) {
-            return ((((((val - 2692) * 4223)) / 4095)) / (10d));
+            return ((val - 2692) * 4223 / 4095) / 10d;
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace NorraVio.Shared {
         /// 12 = 5999, so 5.999 V.
         /// </summary>
         public static double ToBatteryVoltage(ushort val) {
-            return ((((((UInt32)val) * 6001)) >> 12) / (1000d));
+            return (((UInt32)val * 6001) >> 12) / 1000d;
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace NorraVio.Shared {
         /// = 7500, so 7.5 A.
         /// </summary>
         public static double ToPumpCurrent(ushort val) {
-            return ((((((UInt32)val) * 7502)) >> 12) / (1000d));
+            return (((UInt32)val * 7502) >> 12) / 1000d;
         }
     }
 } // NorraVio.Shared

@@ -20,7 +20,7 @@ namespace NorraVio.Shared {
             voltage -= OPERATING_MIN_BATT_VOLTAGE;
             // The float constants widen to double, so results carry float rounding in the last
             // digits.
-            voltage = ((UInt32)perc / 100d) * voltage;
+            voltage = (perc / 100d) * voltage;
             voltage = OPERATING_MIN_BATT_VOLTAGE + voltage;
 
             return voltage;
